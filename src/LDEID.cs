@@ -38,6 +38,28 @@ internal partial class CCertificateLister_DotNet
         return (rCol.Count > 0)  ?  true  :  false;
     }
 
+    /// <summary>
+    /// Inserts the (UID, CN) pair of each certificate whose subject has both; returns true only if
+    /// rMap is non-empty afterwards, which counts anything already in it.
+    /// </summary>
+    public static unsafe Boolean getCertificatesFromStore(X509Store store, std.set2* rMap)
+    {
+        X509Certificate2Collection col = new X509Certificate2Collection();
+        getCertificatesFromStore(store, ref col);
+
+        X509Certificate2Enumerator rm_pEnumerator = col.GetEnumerator();
+        string sUID = null;
+        string sCN = null;
+
+        while (rm_pEnumerator.MoveNext() == true)
+        {
+            getUIDAndCN(rm_pEnumerator.Current, ref sUID, ref sCN);
+            rMap->insert(sUID, sCN);
+        }
+
+        return (rMap->size() > 0)  ?  true  :  false;
+    }
+
     public static unsafe X509Certificate2 findCertificateBySubject(char* certSubject)
     {
         // The parameterless constructor opens the current user's "My" store.
@@ -82,6 +104,7 @@ internal partial class CCertificateLister_DotNet
     static String s_cryptoProvider    = "eToken Base Cryptographic Provider";
     static String s_UID_OID = "OID.0.9.2342.19200300.100.1.1";
     static String s_UID = "uid";
+    static String s_UID_userId = "userId";
     static String s_CN_OID = "CN";
 
     /// <summary>
@@ -154,8 +177,8 @@ internal partial class CCertificateLister_DotNet
                 // element, and reading index 1 then throws IndexOutOfRangeException.
                 resultString = res[i].Split(new char[] { '=' });
 
-                // The user ID can appear either as the dotted OID form or as the short "uid"
-                // label, depending on how the subject was formatted.
+                // The user ID can appear as the dotted OID form, the short "uid" label or the
+                // "userId" label (.NET on Linux), depending on how the subject was formatted.
                 if (s_UID_OID == resultString[0].Trim())
                 {
                     bUID = true;
@@ -163,6 +186,11 @@ internal partial class CCertificateLister_DotNet
                     rUID = resultString[1];
                 }
                 else if (s_UID == resultString[0].Trim())
+                {
+                    bUID = true;
+                    rUID = resultString[1];
+                }
+                else if (s_UID_userId == resultString[0].Trim())
                 {
                     bUID = true;
                     rUID = resultString[1];
