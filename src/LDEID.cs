@@ -26,7 +26,7 @@ internal partial class CCertificateLister_DotNet
             string sCN = null;
             do
             {
-                x509 = (X509Certificate2)rm_pEnumerator.Current;
+                x509 = rm_pEnumerator.Current;
 
                 if (getUIDAndCN(x509, ref sUID, ref sCN) == true)
                 {
@@ -83,7 +83,7 @@ internal partial class CCertificateLister_DotNet
         {
             do
             {
-                x509 = (X509Certificate2)rm_pEnumerator.Current;
+                x509 = rm_pEnumerator.Current;
 
                 // Exact, case-sensitive string match against the whole formatted subject, so the
                 // caller must pass it in the same form X509Certificate2.Subject produces.
@@ -134,7 +134,7 @@ internal partial class CCertificateLister_DotNet
             String namespUid = null;
             do
             {
-                x509 = (X509Certificate2)rm_pEnumerator.Current;
+                x509 = rm_pEnumerator.Current;
                 // Rebuilt on each pass from the same pointer; wstrUID must point to a
                 // null-terminated string.
                 namespUid = new string(wstrUID);
