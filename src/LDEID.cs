@@ -69,7 +69,7 @@ internal partial class CCertificateLister_DotNet
         store.Open(OpenFlags.ReadOnly);
 
         X509Certificate2 x509;
-        X509Certificate2 x509_1 = null;
+        X509Certificate2 x509Found = null;
         String subj;
 
         X509Certificate2Collection col = new X509Certificate2Collection();
@@ -89,7 +89,7 @@ internal partial class CCertificateLister_DotNet
                 // caller must pass it in the same form X509Certificate2.Subject produces.
                 if (x509.Subject == subj)
                 {
-                    x509_1 = x509;
+                    x509Found = x509;
                     break;
                 }
 
@@ -98,7 +98,7 @@ internal partial class CCertificateLister_DotNet
 
         store.Close();
 
-        return x509_1;
+        return x509Found;
     }
 
     static String s_cryptoProvider    = "eToken Base Cryptographic Provider";
@@ -115,7 +115,7 @@ internal partial class CCertificateLister_DotNet
     {
         String sUID = null;
         String sCN  = null;
-        X509Certificate2 x509_1 = null;
+        X509Certificate2 x509Found = null;
 
         X509Store store = new X509Store();
         X509Certificate2Enumerator rm_pEnumerator;
@@ -131,19 +131,19 @@ internal partial class CCertificateLister_DotNet
 
         if (rm_pEnumerator.MoveNext() == true)
         {
-            String namespUid = null;
+            String searchedUID = null;
             do
             {
                 x509 = rm_pEnumerator.Current;
                 // Rebuilt on each pass from the same pointer; wstrUID must point to a
                 // null-terminated string.
-                namespUid = new string(wstrUID);
+                searchedUID = new string(wstrUID);
 
                 if (getUIDAndCN(x509, ref sUID, ref sCN) == true)
                 {
-                    if (sUID == namespUid)
+                    if (sUID == searchedUID)
                     {
-                        x509_1 = x509;
+                        x509Found = x509;
                         break;
                     }
                 }
@@ -152,7 +152,7 @@ internal partial class CCertificateLister_DotNet
 
         store.Close();
 
-        return x509_1;
+        return x509Found;
     }
 
     public static Boolean getUIDAndCN(X509Certificate2 x509, ref string rUID, ref string rCN)
