@@ -105,7 +105,7 @@ internal partial class CCertificateLister_DotNet
     static String s_UID_OID = "OID.0.9.2342.19200300.100.1.1";
     static String s_UID = "uid";
     static String s_UID_userId = "userId";
-    static String s_CN_OID = "CN";
+    static String s_CN = "CN";
 
     /// <summary>
     /// Returns the first filtered certificate whose user ID equals wstrUID exactly, or null if none
@@ -195,7 +195,7 @@ internal partial class CCertificateLister_DotNet
                     bUID = true;
                     rUID = resultString[1];
                 }
-                if (s_CN_OID == resultString[0].Trim())
+                if (s_CN == resultString[0].Trim())
                 {
                     bCN = true;
                     rCN = resultString[1];
