@@ -157,11 +157,9 @@ internal partial class CCertificateLister_DotNet
 
     public static Boolean getUIDAndCN(X509Certificate2 x509, ref string rUID, ref string rCN)
     {
-        string d = x509.Subject;
-        
         // Splitting on ',' alone also splits any RDN whose value itself contains a comma, so such
         // a subject may be misread.
-        string[] res = d.Split(new char[]{','});
+        string[] res = x509.Subject.Split(new char[]{','});
 
         Boolean bUID = false;
         Boolean bCN = false;
